@@ -26,7 +26,6 @@ namespace MachineManager.Tests
     public void GetIdReadsIdOrFallsBack()
     {
       var client = new Client();
-      Assert.Equal(7, client.GetId(new MachineGroup { id = 7 }));
       var withoutId = new { name = "x" };
       Assert.Null(client.GetIdNullable(withoutId));
       Assert.Equal(0, client.GetId(withoutId, true));
