@@ -80,6 +80,14 @@ namespace MachineManager.Tests
     }
 
     [Fact]
+    public async Task SecondLoginKeepsRequestsWorking()
+    {
+      var client = await LoggedIn();
+      await client.Login("admin", "secret");
+      Assert.NotNull(await client.ExecuteList<MachineGroup>("index"));
+    }
+
+    [Fact]
     public async Task QueryFillsNewOrGivenCollection()
     {
       var client = await LoggedIn();

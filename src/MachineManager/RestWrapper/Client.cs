@@ -66,8 +66,8 @@ namespace MachineManager.RestWrapper
       if (response.StatusCode == HttpStatusCode.OK)
       {
         // The whole response body is stored as the access-token header, so every later request on
-        // this client sends it; a repeated login adds another default parameter rather than
-        // replacing it.
+        // this client sends it; a repeated login replaces the token of the one before.
+        restClient.RemoveDefaultParameter("access-token");
         restClient.AddDefaultParameter("access-token", response.Content, ParameterType.HttpHeader);
       }
       else if (response.StatusCode == HttpStatusCode.Forbidden)
