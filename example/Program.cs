@@ -3,7 +3,7 @@ using MachineManager.RestWrapper;
 
 // Usage: dotnet run --project example -- URL NAME PASSWORD
 var client = new Client(args[0]);
-await client.Login(args[1], args[2]);
+if (!await client.Login(args[1], args[2])) return;
 
 var first = await client.Save(new MachineGroup { name = "Assembly" });
 var second = await client.Save(new MachineGroup { name = "Packing" });

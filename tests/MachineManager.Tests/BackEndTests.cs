@@ -42,7 +42,7 @@ namespace MachineManager.Tests
     private async Task<Client> LoggedIn()
     {
       var client = new Client(url);
-      await client.Login("admin", "secret");
+      Assert.True(await client.Login("admin", "secret"));
       return client;
     }
 
@@ -67,8 +67,8 @@ namespace MachineManager.Tests
       var client = new Client(url);
       try
       {
-        await client.Login("admin", "wrong");
-        await client.Login("admin", "");
+        Assert.False(await client.Login("admin", "wrong"));
+        Assert.False(await client.Login("admin", ""));
       }
       finally
       {
@@ -99,6 +99,8 @@ namespace MachineManager.Tests
       await client.Query(given);
       Assert.Equal(all.Count + 1, given.Count);
       await client.Query(given, true);
+      Assert.Equal(all.Select(g => g.id), given.Select(g => g.id));
+      await new Client(url).Query(given, true);
       Assert.Equal(all.Select(g => g.id), given.Select(g => g.id));
     }
 
@@ -131,6 +133,7 @@ namespace MachineManager.Tests
       var client = await LoggedIn();
       var saved = await client.Save(new MachineGroup { name = "gone" });
       Assert.True(await client.Delete(saved));
+      Assert.False(await client.Delete(saved));
       Assert.DoesNotContain(await client.Query<MachineGroup>(), g => g.id == saved.id);
     }
 

@@ -51,7 +51,7 @@ namespace MachineManager.RestWrapper
       if (_mainInstance == null) _mainInstance = this;
     }
 
-    public async Task Login(string username, string password)
+    public async Task<bool> Login(string username, string password)
     {
       var request = new RestRequest("users/login", Method.POST);
 
@@ -82,6 +82,7 @@ namespace MachineManager.RestWrapper
       {
         Log.Error("Error code: '{0}'", response.StatusCode);
       }
+      return response.StatusCode == HttpStatusCode.OK;
     }
 
 
@@ -95,6 +96,7 @@ namespace MachineManager.RestWrapper
     public async Task Query<T>(ObservableCollection<T> collection, bool clear=false)
     {
       var res = await ExecuteList<T>("index");
+      if (res == null) return;
       if (clear) collection.Clear();
       foreach (var item in res) collection.Add(item);
     }
@@ -113,8 +115,8 @@ namespace MachineManager.RestWrapper
     {
       int id = GetId(obj);
 
-      await Execute<T>(id.ToString(), Method.DELETE);
-      return true;
+      var response = await restClient.ExecuteTaskAsync(PrepareRequest<T>(id.ToString(), Method.DELETE));
+      return response.IsSuccessful;
     }
 
     public async Task<T> Save<T>(T obj)
