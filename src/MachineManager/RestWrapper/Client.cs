@@ -58,9 +58,7 @@ namespace MachineManager.RestWrapper
       request.AddParameter("name", username);
       request.AddParameter("password", password);
 
-      var tokenSource = new System.Threading.CancellationTokenSource();
-
-      var response = await restClient.ExecuteTaskAsync(request, tokenSource.Token);
+      var response = await restClient.ExecuteTaskAsync(request);
       Console.WriteLine("Login request complete, status: {0}", response.StatusCode);
 
       if (response.StatusCode == HttpStatusCode.OK)
@@ -143,8 +141,7 @@ namespace MachineManager.RestWrapper
 
     public async Task<T> ExecuteEx<T>(string action)
     {
-      var method = Method.GET;
-      return await Execute<T>(action, method);
+      return await Execute<T>(action, Method.GET);
     }
 
     public async Task<T> Execute<T>(string action, Method method = Method.GET)
@@ -161,8 +158,7 @@ namespace MachineManager.RestWrapper
 
     public async Task<T> ExecuteEx<T>(string action, T Data)
     {      
-      var method = Method.POST;
-      return await Execute<T>(action, Data, method);
+      return await Execute<T>(action, Data, Method.POST);
     }
 
     public async Task<T> Execute<T>(string action, T Data, Method method = Method.POST)
