@@ -86,9 +86,9 @@ namespace MachineManager.RestWrapper
 
     public async Task<ObservableCollection<T>> Query<T>(bool clear=false)
     {
-      var c = new ObservableCollection<T>();
-      await Query(c, clear);
-      return c;
+      var collection = new ObservableCollection<T>();
+      await Query(collection, clear);
+      return collection;
     }
 
     public async Task Query<T>(ObservableCollection<T> collection, bool clear=false)
@@ -224,7 +224,7 @@ namespace MachineManager.RestWrapper
       Log.WL("PrepareRequest '{0}', method '{1}'", action, method);
 
       // The address comes from the record's type name, for example a MachineGroup type with action
-      // "5" gives "machine-group/5" if ToDashCase splits on capitals.
+      // "5" gives "machine-group/5", as ToDashCase splits on capitals.
       var url = typeof(T).Name.ToDashCase();
       // An empty action leaves only the type segment, as Save's POST and similar create calls
       // need.
